@@ -1,0 +1,69 @@
+using System;
+
+namespace EmbeddedDevice
+{
+    class HTTPUtility
+    {
+        /// <summary>
+        /// Percent-encodes every character outside 0-9, A-Z, a-z and - . _ ~ ; the char is cast to
+        /// byte, so only its low 8 bits are encoded.
+        /// </summary>
+        public static string UrlEncode(string s)
+        {
+            if (s == null)
+                return null;
+
+            string array = String.Empty;
+            for (int i = 0; i < s.Length; ++i)
+            {
+                if (ShouldEncodeChar(s[i]))
+                    array += ('%') + ByteToHex((byte)s[i]);
+                else
+                    array += s[i];
+            }
+
+            return array;
+        }
+
+        private static bool ShouldEncodeChar(char c)
+        {
+            // non-safe && non-reserved character should be escaped
+            // add unsafe characters "<" | ">" | """ | "#" | "%" | <"> | "{" | "}" | "|" | "\" | "^" | "[" | "]" | "`". 
+            // add blank space - even in quotes, a blank space is still breaks the path.
+            if (c >= '0' && c <= '9')
+                return false;
+
+            if (c >= 'A' && c <= 'Z')
+                return false;
+
+            if (c >= 'a' && c <= 'z')
+                return false;
+
+            switch (c)
+            {
+                case '-':
+                case '.':
+                case '_':
+                case '~':
+                    return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Two uppercase hex digits, high nibble first: 0x2F gives "2F", 10 gives "0A".
+        /// </summary>
+        public static string ByteToHex(byte b)
+        {
+            int i = (int)(b & 0xF);
+            // int h 0 to 15 -> hex h
+            int j = (int)((b & 0xF0) >> 4);
+
+            string chars = new string(new char[2] { "0123456789ABCDEF"[j], "0123456789ABCDEF"[i] });
+            return chars;
+        }
+
+
+    }
+}
