@@ -3,13 +3,10 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
-using Microsoft.Owin.Security;
-using MessageTypes.IPSmartBoard.Data;
+using static MessageTypes.IPSmartBoard.Data;
 using Microsoft.AspNet.SignalR.Hubs;
-using MessageTypes.IPSmartBoard;
-using MessageTypes.IPSmartBoard.ModeProgram;
-using Microsoft.AspNet.SignalR.Hosting;
-using Microsoft.AspNet.SignalR.Tracing;
+using static MessageTypes.IPSmartBoard;
+using static MessageTypes.IPSmartBoard.ModeProgram;
 
 
 namespace WebManagement

@@ -1,8 +1,8 @@
-using MessageTypes.IPSmartBoard;
+using static MessageTypes.IPSmartBoard;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MessageTypes.IPSmartBoard.ModeProgram;
+using static MessageTypes.IPSmartBoard.ModeProgram;
 
 namespace WebManagement
 {

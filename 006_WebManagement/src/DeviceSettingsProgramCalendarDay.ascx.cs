@@ -1,5 +1,5 @@
-using MessageTypes.IPSmartBoard;
-using MessageTypes.IPSmartBoard.ModeProgram;
+using static MessageTypes.IPSmartBoard;
+using static MessageTypes.IPSmartBoard.ModeProgram;
 using System;
 using System.Web;
 using System.Web.Security;

@@ -7,8 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using MessageTypes;
-using MessageTypes.Rs422.Configuration;
-using WebManagement.Utils;
 using System.Web.Services;
 
 using Microsoft.Win32;
