@@ -1,4 +1,5 @@
-using MessageTypes.IPSmartBoard.ModeProgram;
+using static MessageTypes.IPSmartBoard;
+using static MessageTypes.IPSmartBoard.ModeProgram;
 using System;
 using System.Web;
 using System.Web.UI;
@@ -76,7 +77,7 @@ namespace WebManagement
                     }
                     catch (Exception)
                     {
-                        Response.Redirect("DeviceSettings.aspx?ID=" + deviceID);
+                        Response.Redirect("Settings.aspx?ID=" + deviceID);
                     }
                 }
                 else

@@ -1,0 +1,1 @@
+<%@ Control Language="C#" AutoEventWireup="true" CodeBehind="src/clientJavascript.ascx.cs" Inherits="WebManagement.clientJavascript" %>
