@@ -45,7 +45,7 @@ public class SignalrClient
     /// <param name="MethodName"></param>
     /// <param name="Params"></param>
     /// <returns></returns>
-    public Messages.ResponseSimple CallGenericRemoteMethod(string MethodName, object[] Params)
+    public Messages.ResponseSimple CallGenericRemoteMethod(string MethodName, params object[] Params)
     {
         // The same as the object overload, except that the array is sent as the argument list "A"
         // and is not wrapped in a one-element array.
@@ -289,7 +289,7 @@ public class SignalrClient
 
         reqUrl += options;
 
-        using (HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(reqUrl))
+        HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(reqUrl);
         {
             try
             {
@@ -373,7 +373,7 @@ public class SignalrClient
                 //vratim zpet prazdny string pri chybe celeho web requestu
                 return "";
             }
-        } // using dispose of http request
+        }
     }
 
     #endregion
@@ -717,9 +717,7 @@ public class SignalrClient
                     output = "\"" + ((int)value).ToString() + "\"";
                     break;
                 case ("DateTime"):
-                    // "hh" is the 12-hour clock with no AM/PM marker, so 13:00 and 01:00 give the
-                    // same text.
-                    output = "\"" + ((DateTime)value).ToString("yyyy-MM-ddThh:mm:ss.fZ") + "\"";
+                    output = "\"" + ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss.fZ") + "\"";
                     break;
                 case ("Boolean"):
                     output = "\"" + (((Boolean)value) == true ? "True" : "False") + "\"";

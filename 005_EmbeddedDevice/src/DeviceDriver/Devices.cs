@@ -5,9 +5,7 @@ using System.Net.Sockets;
 using Microsoft.SPOT;
 using Microsoft.SPOT.Hardware;
 
-using GTM = Gadgeteer.Modules;
 
-using Microsoft.SPOT.IO;
 
 using Json.NETMF;
 using MessageTypes;

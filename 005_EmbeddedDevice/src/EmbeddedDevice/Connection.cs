@@ -1,14 +1,14 @@
 using System;
 using System.Collections;
 using System.Net;
-using SignalrClient;
-using SignalrClient.Messages;
-using MessageTypes.IPSmartBoard.ModeProgram;
-using MessageTypes.IPSmartBoard.Data;
-using MessageTypes.IPSmartBoard;
+using static SignalrClient;
+using static SignalrClient.Messages;
+using static MessageTypes.IPSmartBoard.ModeProgram;
+using static MessageTypes.IPSmartBoard.Data;
+using static MessageTypes.IPSmartBoard;
 using Microsoft.SPOT.Time;
 using Microsoft.SPOT.Hardware;
-using DeviceDriver.Devices;
+using static DeviceDriver.Devices;
 using System.Threading;
 using Microsoft.SPOT;
 
@@ -110,7 +110,7 @@ namespace EmbeddedDevice
                     // Passing true stores this first reading in tblData, so later reads have a
                     // baseline for the UP/DOWN arrows.
                     DeviceUpdateData(true);
-                    
+                    RunPeriodicDataMeasurement();
                 }
                 else
                 {

@@ -1,7 +1,6 @@
 using GHI.Glide;
 using GHI.Glide.Display;
 using GHI.Glide.UI;
-using GHI.Glide.Geom;
 using Microsoft.SPOT;
 using Microsoft.SPOT.Presentation.Media;
 
@@ -526,7 +525,7 @@ namespace EmbeddedDevice
             private void btnConfig_Click(object sender)
             {
                 Debug.Print("btnConfig_click(" + this.device.DeviceID.ToString() + ")");
-                ProgramSettingsShow(device);
+                ProgramSettingsShow();
             }
 
             private void btnNext_Click(object sender)

@@ -1,12 +1,11 @@
 using System.Threading;
 
-using DeviceDriver.Devices;
+using static DeviceDriver.Devices;
 
 using EmbeddedDevice;
 
 
 using Microsoft.SPOT;
-using Microsoft.SPOT.IO;
 using GHI.Glide;
 using GHI.Glide.Display;
 
@@ -41,7 +40,7 @@ namespace EmbeddedDevice
             });
             tInitializeGHIDisplay.Start();
 
-            Connection.Inicializace("https://device-hub.example/signalr", authToken);
+            Connection.Inicializace(System.Environment.GetEnvironmentVariable("HUB_URL") ?? "https://device-hub.example/signalr", System.Environment.GetEnvironmentVariable("AUTH_TOKEN") ?? authToken);
 
             // Main must not return; all work continues on the connection, timer and display
             // threads.

@@ -6,6 +6,7 @@ using Microsoft.SPOT.Hardware;
 
 namespace MessageTypes
 {
+    [Serializable]
     public class DeserializableFromFile
     {
         internal ArrayList table;

@@ -6,6 +6,7 @@ using MessageTypes;
 
 namespace MessageTypes
 {
+    [Serializable]
     public class DeserializableFromHashTable:DeserializableFromFile
     {
 
@@ -36,7 +37,7 @@ namespace MessageTypes
                 {
                     if (table[fi.Name] != null)
                     {
-                        switch (fi.FieldType.Name)
+                        switch (fi.FieldType.IsArray ? "Array" : fi.FieldType.Name)
                         {
                             case @"DateTime":
                                 string dt = (string)table[fi.Name];
