@@ -7,8 +7,8 @@ using Microsoft.SPOT.Presentation.Media;
 using GHI.Glide;
 using GHI.Glide.UI;
 
-using MessageTypes.IPSmartBoard;
-using MessageTypes.IPSmartBoard.Data;
+using static MessageTypes.IPSmartBoard;
+using static MessageTypes.IPSmartBoard.Data;
 
 namespace EmbeddedDevice
 {

@@ -7,14 +7,12 @@ using Microsoft.SPOT.Net.NetworkInformation;
 using GHI.Networking;
 using GHI.Glide.Display;
 
-using Microsoft.SPOT.Input;
 using Gadgeteer.Modules.GHIElectronics;
 
 using Json.NETMF;
-using MessageTypes.IPSmartBoard;
+using static MessageTypes.IPSmartBoard;
 
 
-using Gadgeteer.Networking;
 using GT = Gadgeteer;
 using GTM = Gadgeteer.Modules;
 
@@ -59,7 +57,7 @@ namespace EmbeddedDevice
         /// handler fires again on each address change and repeats the initialisation each time,
         /// including starting another clock timer.
         /// </summary>
-        void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
+        void NetworkChange_NetworkAddressChanged(object sender, Microsoft.SPOT.EventArgs e)
         {
             Debug.Print("NetworkAddressChanged");
             // this could be the result of a DHCP update
@@ -72,7 +70,7 @@ namespace EmbeddedDevice
             Connection.InitializeConfigurationFromLocalStorage();
             
             GHI.Glide.GlideTouch.Initialize();
-            Connection.Inicializace("https://service.example/signalr", authToken);
+            Connection.Inicializace(System.Environment.GetEnvironmentVariable("HUB_URL") ?? "https://service.example/signalr", System.Environment.GetEnvironmentVariable("AUTH_TOKEN") ?? authToken);
             RunDisplayClockUpdateTimer();
             
         }
