@@ -30,6 +30,16 @@ for dll in tests/*/bin/Debug/net48/*.Tests.dll; do
     count /tmp/xunit-run.log
 done
 
+# The two test programs: MFUnitTestProject ends with its own "N passed, N failed" (none: one failure);
+# MFConsoleApplicationTest counts as one test that passes when it exits 0.
+echo "== MFUnitTestProject"
+mono 004_MFUnitTestProject/bin/Debug/net48/MFUnitTestProject.exe | tee /tmp/mfunit-run.log
+line=$(grep -E "^[0-9]+ passed, [0-9]+ failed$" /tmp/mfunit-run.log | tail -1)
+p=$(echo "$line" | sed -E 's/ passed.*//'); f=$(echo "$line" | sed -E 's/.* ([0-9]+) failed/\1/')
+passed=$((passed + ${p:-0})); failed=$((failed + ${f:-1}))
+echo "== MFConsoleApplicationTest"
+if mono 005_EmbeddedDevice/bin/Debug/net48/MFConsoleApplicationTest.exe; then passed=$((passed + 1)); else failed=$((failed + 1)); fi
+
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ] || status=1
 exit $status

@@ -19,7 +19,7 @@ namespace MFUnitTestProject {
             // Only parsing is tested here, so no server is needed.
             SignalrClient.Messages.IncomingMessage m = SignalrClient.JsonUtil.DeserializeGenericMessage(json);
             Assert.AreEqual(m.HubName, "connectionHub");
-            Assert.AreEqual(m.MessageName, "modeUpdate");
+            Assert.AreEqual(m.MessageName, "modesUpdate");
         }
 
     }

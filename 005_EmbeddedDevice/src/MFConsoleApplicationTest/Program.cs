@@ -1,9 +1,9 @@
 using System.Collections;
 using System.Net.NetworkInformation;
 using Microsoft.SPOT;
-using SignalrClient;
-using SignalrClient.Messages;
-using MessageTypes.IPSmartBoard;
+using static SignalrClient;
+using static SignalrClient.Messages;
+using static MessageTypes.IPSmartBoard;
 
 
 namespace MFConsoleApplicationTest
@@ -17,9 +17,9 @@ namespace MFConsoleApplicationTest
             IncomingMessage messageTest = JsonUtil.DeserializeGenericMessage(jsonMessage);
 
             ArrayList modes = new ArrayList();
-            // Each entry of Data is cast to Hashtable; a non-object entry throws
+            // Each entry of Table is cast to Hashtable; a non-object entry throws
             // InvalidCastException.
-            foreach (Hashtable modeDict in messageTest.Data)
+            foreach (Hashtable modeDict in messageTest.Table)
             {
                 modes.Add(new Mode(modeDict));
             }
@@ -33,7 +33,7 @@ namespace MFConsoleApplicationTest
 
         static void client_IncomingMessage(object sender, IncomingMessageEventArgs message)
         {
-            string text = message.Message;
+            string text = message.Message.MessageName;
         }
 
     }
