@@ -23,6 +23,8 @@ public class ControllerRun : IDisposable
     {
         if (Directory.Exists("/WINFS")) foreach (var f in Directory.GetFiles("/WINFS")) File.Delete(f);
         Hub = new HubClient(Token);
+        Hub.Call("deviceManualOverloadChange", 1L, 0L);   // device 1 as seeded, whatever a run by hand left
+        Hub.Call("deviceProgramChange", 1L, 1L);
         Hub.Call("deviceProgramUpdate", new ModeProgram.Program { DeviceId = 1, Name = "Víkend" });
         Extra = ((ArrayList)Hub.Call("deviceGetPrograms")).Cast<Hashtable>().Where(p => (string)p["Name"] == "Víkend").Max(p => (long)p["Id"]);
         Start1 = Board1.Mark;
