@@ -14,7 +14,7 @@ namespace ErrorReporting
         /// </summary>
         public static void Information(string message)
         {
-            Trace.TraceWarning(message);
+            Trace.TraceInformation(message);
         }   
 
 
@@ -23,9 +23,8 @@ namespace ErrorReporting
         /// </summary>
         public static void Warning(Exception exc)
         {
-            // The exception message is used as a format string, so braces in it are parsed as
-            // placeholders.
-            Trace.TraceWarning(exc.Message, exc);
+            // The exception message is traced as it is, never as a format string.
+            Trace.TraceWarning("{0}", exc.Message);
         }
 
 
@@ -34,7 +33,7 @@ namespace ErrorReporting
         /// </summary>
         public static void Error(string subject, string message, Exception exc)
         {
-            Trace.TraceError(exc.Message, exc);
+            Trace.TraceError("{0}: {1}{2}", subject, message, exc.Message);
         }
 
 
@@ -44,16 +43,17 @@ namespace ErrorReporting
         public static void Critical(string subject, string message, Exception exc)
         {
             // A null exception throws here, before anything is traced or sent.
-            Trace.TraceError(exc.Message, exc);
+            Trace.TraceError("{0}", exc.Message);
 
             // The body is the message followed directly by the error text, with no separator.
-            var m      = new MailMessage(from, to, subject, message + exc.Message);
+            using (var m      = new MailMessage(from, to, subject, message + exc.Message))
             // SmtpClient with no arguments takes its host and port from the application
             // configuration; a send failure throws to the caller after the trace entry is already
             // written.
-            var client = new SmtpClient();
-
-            client.Send(m);
+            using (var client = new SmtpClient())
+            {
+                client.Send(m);
+            }
         }
     }
 }

@@ -27,27 +27,27 @@ public class LogTests : IDisposable
     [Fact]
     public void CriticalTracesAndMailsMessageWithErrorText()
     {
-        Log.Critical("Hub down", "Cannot connect: ", new Exception("refused"));
+        Log.Critical("Hub down", "Cannot connect: ", new Exception("refused {host}"));
 
-        Assert.Contains("refused", trace.ToString());
+        Assert.Contains("refused {host}", trace.ToString());
         var text = File.ReadAllText(Assert.Single(Directory.GetFiles(pickup)));
         Assert.Contains("From: error@reports.example", text);
         Assert.Contains("To: support@reports.example", text);
         Assert.Contains("Subject: Hub down", text);
-        Assert.Contains("Cannot connect: refused", text);
+        Assert.Contains("Cannot connect: refused {host}", text);
     }
 
     [Fact]
     public void OtherLevelsTraceWithoutMail()
     {
         Log.Information("info text");
-        Log.Warning(new Exception("warning text"));
-        Log.Error("s", "m", new Exception("error text"));
+        Log.Warning(new Exception("warning {text}"));
+        Log.Error("s", "m", new Exception("error {text}"));
 
         var t = trace.ToString();
         Assert.Contains("info text", t);
-        Assert.Contains("warning text", t);
-        Assert.Contains("error text", t);
+        Assert.Contains("warning {text}", t);
+        Assert.Contains("error {text}", t);
         Assert.Empty(Directory.GetFiles(pickup));
     }
 }
