@@ -68,12 +68,13 @@ namespace MessageTypes
                 {
                     using (XmlReader reader = XmlReader.Create(new MemoryStream(Encoding.UTF8.GetBytes(xml))))
                     {
-                        while (reader.Read())
+                        while (!reader.EOF)
                         {
                             {
                                 // The root "status" element is skipped so that its children are
                                 // read one by one; ReadElementString advances the reader past each
-                                // element it reads.
+                                // element it reads, onto the next node, so only other nodes are
+                                // stepped over with Read.
                                 if (reader.NodeType == XmlNodeType.Element && reader.LocalName != "status")
                                 {
                                     var nodeName = reader.LocalName;
@@ -84,13 +85,12 @@ namespace MessageTypes
                                         case "temp1":
                                             // Empty and "N/A" readings leave Temp1 at 0 and
                                             // Temp1Spec false, so callers check the flag before
-                                            // trusting the value. double.Parse uses the current
-                                            // culture, so a decimal point may fail under a
-                                            // comma-decimal culture and throw.
-                                            if (val != "" && val != "N/A" ) { Temp1 = double.Parse(val); Temp1Spec = true;}
+                                            // trusting the value. The board writes a decimal point
+                                            // whatever the culture.
+                                            if (val != "" && val != "N/A" ) { Temp1 = double.Parse(val, System.Globalization.CultureInfo.InvariantCulture); Temp1Spec = true;}
                                             break;
                                         case "temp2":
-                                            if (val != "" && val != "N/A") { Temp2 = double.Parse(val); Temp2Spec = true; }
+                                            if (val != "" && val != "N/A") { Temp2 = double.Parse(val, System.Globalization.CultureInfo.InvariantCulture); Temp2Spec = true; }
                                             break;
                                         case "output":
                                             // Any text other than exactly "Turned ON" counts as
@@ -99,6 +99,7 @@ namespace MessageTypes
                                             break;
                                     }
                                 }
+                                else reader.Read();
                             }
                         }
                     }
@@ -521,8 +522,8 @@ namespace MessageTypes
                             return;
                         }
                     }
+                    Add(device);
                 }
-                Add(device);
             }
 
             public DeviceConfig Get(long Id)
@@ -683,9 +684,10 @@ namespace MessageTypes
                                 string tmpString = (string)table[field.Name];
                                 string[] tmpSplit = null;
                                 // Expects ISO text such as "2014-12-01T06:30:00"; that splits into
-                                // 6 parts, so milliseconds become 0.
+                                // 6 parts, so milliseconds become 0. A fraction such as ".1234567"
+                                // gives its first three digits as milliseconds.
                                 tmpSplit = tmpString.Split('-', 'T', ':', '.');
-                                string s7 = (tmpSplit.Length > 5) ? "0" : tmpSplit[6];
+                                string s7 = (tmpSplit.Length > 6) ? (tmpSplit[6] + "00").Substring(0, 3) : "0";
                                 tmpDateTime = new DateTime(int.Parse(tmpSplit[0]), int.Parse(tmpSplit[1]), int.Parse(tmpSplit[2]), int.Parse(tmpSplit[3]), int.Parse(tmpSplit[4]), int.Parse(tmpSplit[5]), int.Parse(s7));
                                 field.SetValue(this, tmpDateTime);
                                 break;

@@ -59,10 +59,11 @@ namespace REST
                 for (int i = 0; i < s.Length; ++i)
                 {
                     // Only unreserved URI characters stay as they are; every other character is
-                    // encoded byte by byte as UTF-8, so "é" becomes "%C3%A9".
+                    // encoded byte by byte as UTF-8, so "é" becomes "%C3%A9". A surrogate pair is
+                    // encoded as the one character it stands for.
                     if (ShouldEncodeChar(s[i]))
                     {
-                        byte[] bytes = Encoding.UTF8.GetBytes(s[i].ToString());
+                        byte[] bytes = Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString());
 
                         foreach (byte b in bytes)
                         {
