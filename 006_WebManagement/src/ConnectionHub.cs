@@ -162,7 +162,7 @@ namespace WebManagement
         {
             DeviceConfig dev = deviceGetConfig(DeviceId);
             dev.ProgramId = ProgramID;
-            deviceUpdateConfig(dev);
+            if (!deviceUpdateConfig(dev)) return false;
 
             if (_connection.ControllerConectionID != null)
             {
@@ -175,7 +175,7 @@ namespace WebManagement
         {
             DeviceConfig dev = deviceGetConfig(DeviceId);
             dev.ManualOverLoad = value;
-            deviceUpdateConfig(dev);
+            if (!deviceUpdateConfig(dev)) return false;
 
             if (_connection.ControllerConectionID != null)
             {

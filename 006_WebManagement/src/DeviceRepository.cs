@@ -38,9 +38,10 @@ namespace WebManagement
             var list = new List<ProgramItemInfo>();
             foreach (dsRemoteControl.DeviceProgramDataRow deviceProgramRow in data.Rows)
             {
-                // Only modes with a non-null value are in modeTable, so a slot whose mode is
-                // missing there gets a null modeRow and the next statement throws.
+                // Only modes with a non-null value are in modeTable; a slot whose mode is missing
+                // there has no temperature and is left out.
                 var modeRow = modeTable.FindByID(deviceProgramRow.ModeId);
+                if (modeRow == null) continue;
 
                 var newProgramItemInfo = new ProgramItemInfo (deviceProgramRow.ID
                                                                       , deviceProgramRow.ProgramId
@@ -78,10 +79,10 @@ namespace WebManagement
                 newProgram.Name = item.Name;
 
                 // The whole device table is read again for every program. A program whose device
-                // no longer exists gives null here, and loading its data then throws.
+                // no longer exists gives null here, and its data is loaded without an overload.
                 var clsDevice = Devices.SingleOrDefault(t => t.DeviceID == item.DeviceId);
                 if (loadConfigData) 
-                    newProgram.Data = DeviceProgramData(item.ID, clsDevice.ManualOverLoad);
+                    newProgram.Data = DeviceProgramData(item.ID, clsDevice != null ? clsDevice.ManualOverLoad : 0);
 
                 dataresult.Add(newProgram);
             }
@@ -303,7 +304,8 @@ namespace WebManagement
         }
         /// <summary>
         /// Deletes the program's slots before the program itself. Devices that used it are then
-        /// pointed at the first remaining program. When no programs remain, First throws.
+        /// pointed at the first remaining program, if one remains. True when the program was
+        /// deleted.
         /// </summary>
         public bool DeviceProgramDelete(long programID)
         {
@@ -313,10 +315,10 @@ namespace WebManagement
             if (count > 0)
             {
                 var lst = DeviceProgram(false);
-                if (lst != null)
+                if (lst.Length > 0)
                 {
                     var first = lst.First();
-                    count = da.DeviceTableAdapter.UpdateAllProgram(first.Id, programID);
+                    da.DeviceTableAdapter.UpdateAllProgram(first.Id, programID);
                 }
             }
             return count > 0;

@@ -49,9 +49,10 @@ namespace WebManagement
 
                 InicializaceFormulare();
             }
-            catch (Exception )
+            catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
             {
-                // Any failure while building the page sends the user to the site root.
+                // Any failure while building the page sends the user to the site root; a redirect
+                // made while building it stands.
                 Response.Redirect("/");
             }
 

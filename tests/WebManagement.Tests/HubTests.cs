@@ -172,13 +172,16 @@ namespace WebManagement.Tests
                 Assert.False(put(0, "3", "09:00:00", "11:00:00", false));   // timed over timed
                 Assert.True(put(0, "3", "00:00:00", "00:00:00", true));     // all-day over timed
                 Assert.Equal(3, slots().Length);
+                // a slot in a mode with no temperature ("Vypnout") is left out of the program
+                Assert.True((bool)browser.Result("deviceProgramDataUpdate", new { id = 0, programid = program, modeid = 5, start = "2014-12-05T08:00:00", end = "2014-12-05T09:00:00", allDay = false }));
+                Assert.Equal(3, slots().Length);
 
                 long timed = (long)slots().Single(s => (string)s["start"] == "2014-12-03T08:00:00")["id"];
                 Assert.True(put(timed, "4", "12:00:00", "13:00:00", false));
                 Assert.Equal("2014-12-04T13:00:00", (string)slots().Single(s => (long)s["id"] == timed)["end"]);
                 Assert.True((bool)browser.Result("deviceProgramDataDelete", timed));
                 Assert.Equal(2, slots().Length);
-                for (int i = 0; i < 1 + 7 + 1; i++)
+                for (int i = 0; i < 1 + 8 + 1; i++)
                     controller.Next("deviceProgramUpdate");
             }
             finally
