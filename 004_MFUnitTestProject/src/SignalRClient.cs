@@ -63,14 +63,13 @@ class SignalrClient {
     /// Call a hub method with an object parameter
     /// </summary>
     /// <returns></returns>
-    public Messages.IncomingMessage CallGenericRemoteMethod(string MethodName, object Params) {
+    public Messages.ResponseSimple CallGenericRemoteMethod(string MethodName, object Params) {
         RemoteGenericMethod m = new RemoteGenericMethod(_conn.HubName, MethodName, Params);
         string json = JsonUtil.Serialize(m);
         Debug.Print(json);
         string result = CreateWebRequest(RequestSignalRMethod.send, json);
-        // The send reply is parsed with the same layout as a pushed message. If C, M or A are
-        // missing, this throws to the caller.
-        Messages.IncomingMessage resp = JsonUtil.DeserializeGenericMessage(result);
+        // The reply is read as {"R":...,"I":...}, as for the string overload.
+        Messages.ResponseSimple resp = JsonUtil.DeserializeBasicResponse(result);
         return resp;
     }
 
@@ -96,13 +95,10 @@ class SignalrClient {
     /// <returns></returns>
     public bool ClientInit() {
         // Negotiate has to run first, because Connect, Start and the poll thread all need the
-        // token it stores. The results of Connect and Start are not checked.
+        // token it stores. A failure of any of the three fails the start.
         try {
-            if (Negotiate() == false)
+            if (Negotiate() == false || Connect() == false || Start() == false)
                 throw new Exception("Start failed");
-
-            Connect();
-            Start();
 
             // Start the long pooling connection
             Thread process = new Thread(ClientStartListening);
@@ -198,10 +194,10 @@ class SignalrClient {
             data += "&connectionToken=" + UrlEncoder.UrlEncode(_conn.ConnectionToken) + "&transport=longPolling";
         
 
-        // The message is appended to the query string here. For send it is also posted in the body
-        // below, so it travels both ways.
+        // The message is appended to the query string here, URL-encoded. For send it is also posted
+        // in the body below, so it travels both ways.
         if (message != null)
-            data += "&" + message;
+            data += "&" + UrlEncoder.UrlEncode(message);
 
         string url = _conn.Url + "/";
 
@@ -249,6 +245,7 @@ class SignalrClient {
             // Set the ContentLength property of the WebRequest.
 
             req.ContentLength = bytes.Length;
+            req.ContentType = "application/x-www-form-urlencoded; charset=UTF-8";
             Stream os = req.GetRequestStream();
             // Request.
             try {
@@ -518,7 +515,7 @@ class SignalrClient {
         /// <returns></returns>
         private static string JsonEncode(Object value) {
             if (value == null) {
-                return "";
+                return "null";
             }
             Type objType = value.GetType();
             string Name = value.GetType().Name;
@@ -530,11 +527,13 @@ class SignalrClient {
             String json = "";
             switch (Name) {
                 case "String":
-                    // Only double quotes are escaped. Backslashes and control characters pass
-                    // through unchanged.
-                    json = "\"" + StringReplace(value.ToString(), "\"", "\\\"") + "\"";
+                    // Backslashes, double quotes and line breaks are escaped.
+                    json = "\"" + StringReplace(StringReplace(StringReplace(StringReplace(value.ToString(), "\\", "\\\\"), "\"", "\\\""), "\r", "\\r"), "\n", "\\n") + "\"";
                     break;
                 case "Int32":
+                case "Int64":
+                case "Single":
+                case "Double":
                 case "Decimal":
                     // A comma is turned into a dot, so a decimal printed as "1,5" is sent as 1.5.
                     json = StringReplace(StringReplace(value.ToString(), ",", "."), "\"", "\\\"");
@@ -651,7 +650,7 @@ class SignalrClient {
     public class UrlEncoder {
         /// <summary>
         /// A null input returns null. Letters, digits and - . _ ~ are kept, and every other char
-        /// becomes % plus two hex digits.
+        /// becomes % plus two hex digits for each of its UTF-8 bytes.
         /// </summary>
         public static string UrlEncode(string s) {
             if (s == null)
@@ -659,7 +658,7 @@ class SignalrClient {
             string str = String.Empty;
             for (int i = 0; i < s.Length; i++) {
                 if (ShouldEncodeChar(s[i]))
-                    str += '%' + ByteToHex((byte)s[i]);
+                    foreach (byte b in Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString())) str += '%' + ByteToHex(b);
                 else
                     str += s[i];
             }
