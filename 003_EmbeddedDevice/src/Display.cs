@@ -125,8 +125,8 @@ namespace EmbeddedDevice
 
             // Set explicitly because a reused dashboard does not pass through
             // LoadWindowsFromResource again, and the settings screen may have changed
-            // CurrentWindow in the meantime.
-            CurrentWindow = Resources.StringResources.Dashboard;
+            // CurrentWindow in the meantime. With no dashboard built it stays as it is.
+            if (panelDashBoard != null) CurrentWindow = Resources.StringResources.Dashboard;
             DashBoardUpdate(false, SlideWindow);
         }
 
@@ -363,8 +363,7 @@ namespace EmbeddedDevice
                 }
                 catch (Exception ex)
                 {
-                    // Substring(0, 15) throws itself if the message is shorter than 15 characters.
-                    Microsoft.SPOT.Debug.Print("Glide.OpenList - Exception " + ex.Message.Substring(0, 15));
+                    Microsoft.SPOT.Debug.Print("Glide.OpenList - Exception " + ex.Message.Substring(0, System.Math.Min(15, ex.Message.Length)));
                 }
             }
         }

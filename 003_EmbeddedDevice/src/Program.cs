@@ -23,6 +23,7 @@ namespace EmbeddedDevice
     {
         private string authToken = "YOUR_AUTH_TOKEN";
         EthernetBuiltIn eth0 = new EthernetBuiltIn();
+        bool started = false;
         
         // This method is run when the mainboard is powered up or reset. 
 
@@ -54,8 +55,8 @@ namespace EmbeddedDevice
 
         /// <summary>
         /// All start-up work runs here because the service connection needs an IP address. This
-        /// handler fires again on each address change and repeats the initialisation each time,
-        /// including starting another clock timer.
+        /// handler fires again on each address change; the initialisation, clock timer included,
+        /// runs only the first time.
         /// </summary>
         void NetworkChange_NetworkAddressChanged(object sender, Microsoft.SPOT.EventArgs e)
         {
@@ -63,6 +64,8 @@ namespace EmbeddedDevice
             // this could be the result of a DHCP update
 
             PrintNetworkInfo();
+            if (started) return;
+            started = true;
             InitializeFileSystem();
             
             // Local configuration is loaded before the connection starts, so the panel has device
@@ -90,9 +93,7 @@ namespace EmbeddedDevice
 
         private static void InitializeFileSystem()
         {
-            // The backslashes are doubled inside a regular literal, so the path holds two
-            // backslashes at each place.
-            Connection.rootFileSystemPath = "\\\\SDCARD\\\\";
+            Connection.rootFileSystemPath = "\\SDCARD\\";
         }
 
         void PrintNetworkInfo()
