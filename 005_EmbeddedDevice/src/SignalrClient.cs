@@ -106,7 +106,7 @@ public class SignalrClient
             }
             
             // A poll gets an 8 s HTTP timeout instead of the default 25 s. When it expires,
-            // CreateWebRequest returns "" and the listener simply starts the next round.
+            // CreateWebRequest returns "" and the listener reconnects after a pause.
             string result = CreateWebRequest(reconnect ? RequestSignalRMethod.reconnect : RequestSignalRMethod.poll, null, 8);
 
             return result;
@@ -139,7 +139,8 @@ public class SignalrClient
                 //zasunu na pureThread, aby se mi nepropisoval do ThreadPoolu (AutoResetThread)
                 Thread IncomingMessageListenerThread = new Thread(ClientStartListening);
                 // Each ClientInit call starts another listener thread, and all of them share one
-                // IsCanceled flag.
+                // IsCanceled flag, which a new start clears after an earlier cancel.
+                IsCanceled = false;
                 IncomingMessageListenerThread.Start();
 
                 return true;
@@ -199,15 +200,15 @@ public class SignalrClient
                     Debug.Print("LONGPOLL START:" + DateTime.Now.ToString());
                     json = CallRemoteLongPollRequest(!this.IsConnected);
                     Debug.Print("LONGPOLL Received-> " + json);
-                    
+                    // A poll that failed or timed out comes back as "", which no answer of the
+                    // server is, so the connection is taken as lost.
+                    if (json == "") throw new WebException("No response to the poll");
                 }
                 catch (Exception ex)
                 {
                     Debug.Print("LONGPOLL TERMINATED:" + DateTime.Now.ToString() + " " + ex.Message);
                     Debug.Print("Trying to reconnect");
                     Thread.Sleep(5000);
-                    // This path is rarely taken, because CallRemoteLongPollRequest and
-                    // CreateWebRequest already swallow most exceptions and return "".
                     this.IsConnected = false; // make reconnect after 5s
                 }
             });
@@ -601,7 +602,7 @@ public class SignalrClient
 
                         }
                     }
-                    else if (ht.Count > 1)
+                    else if (al.Count > 1)
                     {
                         m.ResultValue = al;
                     }
@@ -684,7 +685,7 @@ public class SignalrClient
         private static string JsonEncode(object value)
         {
             if (value == null)
-                return "";
+                return "null";
 
             Type valueType = value.GetType();
             string typeName = value.GetType().Name;
@@ -698,20 +699,21 @@ public class SignalrClient
             switch (typeName)
             {
                 case ("String"):
-                    // Only double quotes are escaped. Backslashes and control characters are left
-                    // as they are.
-                    output = "\"" + StringReplace(value.ToString(), "\"", "\\\"") + "\"";
+                    // Backslashes, double quotes and line breaks are escaped.
+                    output = "\"" + StringReplace(StringReplace(StringReplace(StringReplace(value.ToString(), "\\", "\\\\"), "\"", "\\\""), "\r", "\\r"), "\n", "\\n") + "\"";
                     break;
+                case ("Byte"):
+                case ("Int16"):
                 case ("Int32"):
                 case ("Int64"):
                     // Integers, enums and booleans are written as quoted strings, for example 5
                     // becomes "5" and true becomes "True".
                     output = "\"" + value.ToString() + "\"";
                     break;
+                case ("Single"):
                 case ("Double"):
-                    // The "f" format keeps two decimals, and a decimal comma is changed to a
-                    // point, so 1,5 becomes 1.50.
-                    output = StringReplace(StringReplace(((Double)value).ToString("f"), ",", "."), "\"", "\\\"");
+                    // A decimal comma is changed to a point, so 1,5 becomes 1.5.
+                    output = StringReplace(StringReplace(value.ToString(), ",", "."), "\"", "\\\"");
                     break;
                 case ("Enum"):
                     output = "\"" + ((int)value).ToString() + "\"";
@@ -774,12 +776,13 @@ public class SignalrClient
 
             string result = string.Empty;
 
-            // Each character is handled by itself, so a surrogate pair is encoded half by half.
+            // Each character is handled by itself; a surrogate pair is taken whole, as the one
+            // character it stands for.
             for (int i = 0; i < s.Length; i++)
             {
                 if (ShouldEncodeChar(s[i]))
                 {
-                    byte[] bytes = Encoding.UTF8.GetBytes(s[i].ToString());
+                    byte[] bytes = Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString());
                     foreach (byte b in bytes)
                         result += '%' + ByteToHex(b);
                 }

@@ -37,6 +37,8 @@ public class ProgramTableTests
             Sentence(monday10, Slot(1, "06:00", "21:59:59", 24), Slot(1, "22:00", "23:59:59", 24)));
         // no slot today
         Assert.Equal("Topení bude vypnuto celý den", Sentence(monday10, Slot(2, "06:00", "21:59:59", 24)));
+        // no program of that id
+        Assert.Equal("Topení bude vypnuto celý den", new DeviceProgramTable(new ArrayList()).GetActual(9, monday10).title);
         // from Sunday's last slot round to Monday's first
         Assert.Equal("Udržuje se teplota 24°C do pondělí 00:00. Potom se ochladí na 19.0°C",
             Sentence(new DateTime(2026, 12, 20, 12, 0, 0), Slot(1, "00:00", "05:59:59", 19), Slot(7, "06:00", "23:59:59", 24)));

@@ -212,8 +212,7 @@ namespace EmbeddedDevice
                     }
                 }
 
-                // Unlike tblPrograms, the device table is saved with an empty path argument.
-                tblDevices.SerializeData("");
+                tblDevices.SerializeData(rootFileSystemPath + @"tblDevices.txt");
             }
         }
 
@@ -331,9 +330,9 @@ namespace EmbeddedDevice
                     if (!sb.SetTemp(iPrg.modeValue, "Temp1"))
                         throw new Exception("Unable to connect to device IP: " + exchanger.IP);
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
-                    
+                    Debug.Print("PLC-DeviceProgramUpdate -> ERROR " + exc.Message);
                 }
             }
 

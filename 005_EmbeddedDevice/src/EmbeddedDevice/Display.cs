@@ -142,8 +142,8 @@ namespace EmbeddedDevice
             }
 
             // Must be set before DashBoardUpdate, which does nothing unless the current window is
-            // Dashboard.
-            CurrentWindow = Resources.StringResources.Dashboard;
+            // Dashboard; with no dashboard built the current window stays as it is.
+            if (panelDashBoard != null) CurrentWindow = Resources.StringResources.Dashboard;
             DashBoardUpdate(CurrentStatusOnly: false, SlideWindow: SlideWindow);
         }
 

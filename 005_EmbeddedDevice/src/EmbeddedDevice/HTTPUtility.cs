@@ -5,8 +5,8 @@ namespace EmbeddedDevice
     class HTTPUtility
     {
         /// <summary>
-        /// Percent-encodes every character outside 0-9, A-Z, a-z and - . _ ~ ; the char is cast to
-        /// byte, so only its low 8 bits are encoded.
+        /// Percent-encodes every character outside 0-9, A-Z, a-z and - . _ ~ , each UTF-8 byte of
+        /// it.
         /// </summary>
         public static string UrlEncode(string s)
         {
@@ -17,7 +17,7 @@ namespace EmbeddedDevice
             for (int i = 0; i < s.Length; ++i)
             {
                 if (ShouldEncodeChar(s[i]))
-                    array += ('%') + ByteToHex((byte)s[i]);
+                    foreach (byte b in System.Text.Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString())) array += ('%') + ByteToHex(b);
                 else
                     array += s[i];
             }

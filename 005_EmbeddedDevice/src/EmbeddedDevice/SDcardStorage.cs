@@ -16,8 +16,8 @@ namespace EmbeddedDevice
 
         public SDcardStorage(Gadgeteer.Modules.GHIElectronics.SDCard card)
         {
-            // Construction fails when no card is inserted; a failed mount leaves fs_ready false so
-            // writes throw later.
+            // Construction fails when no card is inserted; a failed mount, or one that lists no
+            // volume yet, leaves fs_ready false so writes throw later.
             if (!card.IsCardInserted)
                 throw new Exception("Paměťová karta není vložena. Vložte paměťovou kartu!");
 
@@ -32,7 +32,8 @@ namespace EmbeddedDevice
             }
 
             // Uses the first volume the system reports, which need not be the card just mounted.
-            rootDirectory = Microsoft.SPOT.IO.VolumeInfo.GetVolumes()[0].RootDirectory;
+            Microsoft.SPOT.IO.VolumeInfo[] volumes = Microsoft.SPOT.IO.VolumeInfo.GetVolumes();
+            if (volumes.Length > 0) rootDirectory = volumes[0].RootDirectory; else fs_ready = false;
 
             this.card = card;
         }
@@ -61,7 +62,7 @@ namespace EmbeddedDevice
         
         public object ReadObject(string filename, Type typ)
         {
-            byte[] dataBinary = null; 
+            byte[] dataBinary = ReadBinaryData(filename); 
             object dataObject =   Microsoft.SPOT.Reflection.Deserialize(dataBinary, typ);
             return dataObject;
         }

@@ -13,10 +13,10 @@ namespace MFConsoleApplicationTest
 
             for (int i = 0; i < s.Length; i++)
             {
-                // Each char is cast to byte, so only its low 8 bits are encoded; non-ASCII text is
-                // not UTF-8 encoded. Example: '/' (0x2F) becomes "%2F".
+                // Each UTF-8 byte of the char is encoded. Example: '/' (0x2F) becomes "%2F", 'é'
+                // becomes "%C3%A9".
                 if (ShouldEncodeChar(s[i]))
-                    r += '%' + ByteToHex((byte)s[i]);
+                    foreach (byte b in System.Text.Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString())) r += '%' + ByteToHex(b);
                 else
                     r += s[i];
             }

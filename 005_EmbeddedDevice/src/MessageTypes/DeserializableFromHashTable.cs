@@ -44,9 +44,10 @@ namespace MessageTypes
                                 string[] dtt = null;
                                 // DateTime values are expected as text such as
                                 // "2014-12-01T08:30:00". Splitting on - T : . gives year, month,
-                                // day, hour, minute and second in that order.
+                                // day, hour, minute and second in that order, then the fraction of
+                                // a second, whose first three digits are the milliseconds.
                                 dtt = dt.Split('-', 'T', ':', '.');
-                                string dtms = (dtt.Length <= 5) ? dtt[6] : "0";
+                                string dtms = (dtt.Length > 6) ? (dtt[6] + "00").Substring(0, 3) : "0";
                                 tmpdate = new DateTime(
                                     Int32.Parse(dtt[0]),    // Year
                                     Int32.Parse(dtt[1]),    // Month

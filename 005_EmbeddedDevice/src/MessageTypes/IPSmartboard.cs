@@ -74,14 +74,14 @@ namespace MessageTypes
                 {
                     using (XmlReader reader = XmlReader.Create(new MemoryStream(Encoding.UTF8.GetBytes(xml))))
                     {
-                        while (reader.Read())
+                        while (!reader.EOF)
                         {
                             if (reader.NodeType == XmlNodeType.Element && reader.LocalName != "status")
                             {
                                 string ElementName = reader.LocalName;
-                                // ReadElementString moves the reader past the element. The next
-                                // Read then continues with the following sibling, so no element is
-                                // read twice.
+                                // ReadElementString moves the reader past the element, onto the
+                                // next node, so only the nodes that are not read here are stepped
+                                // over with Read.
                                 string ElementValue = reader.ReadElementString();
 
                                 switch (ElementName)
@@ -115,6 +115,7 @@ namespace MessageTypes
                                         break;
                                 }
                             }
+                            else reader.Read();
                         }
                     }
                 }
@@ -455,7 +456,7 @@ namespace MessageTypes
 
                 int itemActualPos = 0;
 
-                if (program.Data != null)  // Find the actual Mode program from "The table Programs"
+                if (program != null && program.Data != null)  // Find the actual Mode program from "The table Programs"
                 {
                     IPSmartBoard.ModeProgram.ProgramItemInfo act = null, rslt = null, prtc = null;
 
@@ -579,9 +580,8 @@ namespace MessageTypes
             }
 
             /// <summary>
-            /// Replaces the entry with the same DeviceID, or appends if none exists. Add locks
-            /// again after the first lock is released, so the search and the append are not one
-            /// atomic step.
+            /// Replaces the entry with the same DeviceID, or appends if none exists, both under
+            /// one lock.
             /// </summary>
             public void Put(IPSmartBoard.DeviceConfig device)
             {
@@ -595,8 +595,8 @@ namespace MessageTypes
                             return;
                         }
                     }
+                    this.Add(device);
                 }
-                this.Add(device);
                 return;
             }
 
