@@ -100,8 +100,8 @@ namespace EmbeddedDevice
         {
             Debug.Print("------------------------------------------------");
             Debug.Print("IP Address: " + eth0.IPAddress);
-            // Throws if DHCP supplied no DNS server.
-            Debug.Print("DNS:        " + eth0.DnsAddresses[0]);
+            // Empty if DHCP supplied no DNS server.
+            Debug.Print("DNS:        " + (eth0.DnsAddresses.Length > 0 ? eth0.DnsAddresses[0] : ""));
             Debug.Print("Gateway:    " + eth0.GatewayAddress);
             Debug.Print("------------------------------------------------");
         }
