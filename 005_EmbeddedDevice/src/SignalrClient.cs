@@ -114,7 +114,7 @@ public class SignalrClient
         catch (Exception err)
         {
             string message = err.Message;
-            // An empty string is what callers treat as "nothing received".
+            // An empty string is what the listener takes as a lost connection.
             return "";
         }
     }
