@@ -1,4 +1,4 @@
-// Jobs 1-11 of the controller (005_EmbeddedDevice) run from stubs/start-controller.sh against the site's hub
+// The controller (005_EmbeddedDevice) run from stubs/start-controller.sh against the site's hub
 // and the board stand-ins; one controller run is shared by the tests of this class.
 using System;
 using System.Collections;
@@ -17,7 +17,7 @@ public class ControllerRun : IDisposable
     public readonly Board Board1 = new Board(8081), Board2 = new Board(8082);
     public readonly Controller Controller;
     public readonly long Start1, Start2;   // the boards' logs before the start
-    public readonly long Extra;   // a second program of device 1, "Víkend", with no slots until job 9 adds one
+    public readonly long Extra;   // a second program of device 1, "Víkend", with no slots until a test adds one
 
     public ControllerRun()
     {
@@ -104,7 +104,7 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job01_StartCachesTablesPushesSetpointsShowsDashboardAndReportsReadings()
+    public void StartCachesTablesPushesSetpointsShowsDashboardAndReportsReadings()
     {
         var devices = new DeviceTable("/WINFS/tblDevices.txt").GetList().Cast<DeviceConfig>().Select(d => d.Name);
         Assert.Equal(new[] { "Obývák", "Dílna" }, devices);
@@ -124,7 +124,7 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job02_WrongTokenShowsDisconnectedAndReloadRestarts()
+    public void WrongTokenShowsDisconnectedAndReloadRestarts()
     {
         using (var bad = new Controller("wrong-token"))
         {
@@ -137,7 +137,7 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job03_DashboardShowsReadingsRelayProgramAndStatus()
+    public void DashboardShowsReadingsRelayProgramAndStatus()
     {
         Dashboard1();
         try
@@ -170,7 +170,7 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job04_NextCyclesThroughTheDevices()
+    public void NextCyclesThroughTheDevices()
     {
         Dashboard1();
         c.WaitScreen(c.Touch("tap btnNext"), s => s.Window == "Dashboard" && s["lblNazev"] == "Dílna", "device 2");
@@ -178,7 +178,7 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job05_ConfigShowsProgramsWithoutDiacriticsAndTheCurrentOne()
+    public void ConfigShowsProgramsWithoutDiacriticsAndTheCurrentOne()
     {
         var s = Settings1();
         Assert.Equal("Pracovní týden", s["cmbText"]);
@@ -189,7 +189,7 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job06_PickingAProgramSavesItOnTheHub()
+    public void PickingAProgramSavesItOnTheHub()
     {
         Settings1();
         try
@@ -207,7 +207,7 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job07_SliderSendsTheOffsetAndTheBoardGetsTheNewBand()
+    public void SliderSendsTheOffsetAndTheBoardGetsTheNewBand()
     {
         double value = Actual(1).modeValue;
         Settings1();
@@ -231,14 +231,14 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job08_BackShowsTheDashboard()
+    public void BackShowsTheDashboard()
     {
         Settings1();
         c.WaitScreen(c.Touch("tap btnBack"), s => s.Window == "Dashboard" && s["lblNazev"] == "Obývák", "the dashboard");
     }
 
     [Fact]
-    public void Job09_HubPushesSwitchProgramReloadAndBringReadings()
+    public void HubPushesSwitchProgramReloadAndBringReadings()
     {
         try
         {
@@ -264,14 +264,14 @@ public class ControllerTests : IClassFixture<ControllerRun>
     }
 
     [Fact]
-    public void Job10_TheBandIsTheValuePlusMinusHalfAKelvin()
+    public void TheBandIsTheValuePlusMinusHalfAKelvin()
     {
         Assert.Equal(Band(Actual(1).modeValue), run.Board1.Bands(run.Start1)[0]);
         Assert.Equal(Band(Actual(2).modeValue), run.Board2.Bands(run.Start2)[0]);
     }
 
     [Fact]
-    public void Job11_NotAvailableAndEmptyTemperaturesAreNotMeasured()
+    public void NotAvailableAndEmptyTemperaturesAreNotMeasured()
     {
         try
         {

@@ -1,4 +1,4 @@
-// What jobs 1, 9 and 11 rest on below the screen: the board's status.xml read into ItemNotify, hub calls
+// What the controller's start, hub pushes and board readings rest on below the screen: the board's status.xml read into ItemNotify, hub calls
 // serialized by the controller's SignalrClient, and its listener against a small hub on this machine.
 using System;
 using System.Collections;

@@ -1,4 +1,4 @@
-// Job 12: 003's Gadgeteer start, run as `stubs/start-controller.sh gadgeteer` against the site's hub and
+// 003's Gadgeteer start, run as `stubs/start-controller.sh gadgeteer` against the site's hub and
 // the board stand-ins; one run is shared by the tests of this class.
 using System;
 using System.Collections.Generic;
