@@ -83,7 +83,7 @@ namespace DeviceDriver
                 RestClient.HttpResponse response = rest.CreateWebRequest(tbl.GetParams(),RestClient.RequestMethod.POST); 
                 // Any other status means failure and returns false. This includes the 500 that
                 // RestClient reports for any exception during the request.
-                if (((int)response.Status) == 200 || ((int)response.Status) == 302)   // Post succeded
+                if (response.Status == HttpStatusCode.OK || response.Status == HttpStatusCode.Found)   // Post succeded
                 {
                     return true;
                 }
