@@ -137,9 +137,9 @@ namespace EmbeddedDevice
         }
         internal static void ProgramSettingsShow(DeviceConfig device)
         {
-            ProgramSettings Window = new ProgramSettings(device);
+            ProgramSettings settings = new ProgramSettings(device);
             Tween.NumSteps = new Steps() { SlideWindow = 50 };
-            Tween.SlideWindow(GHI.Glide.Glide.MainWindow, Window.window, Direction.Right);
+            Tween.SlideWindow(GHI.Glide.Glide.MainWindow, settings.window, Direction.Right);
         }
 
         /// <summary>

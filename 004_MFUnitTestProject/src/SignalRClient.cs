@@ -690,12 +690,12 @@ class SignalrClient {
         /// </summary>
         public static string ByteToHex(byte b) {
             
-            int n1 = (int)b & 0x0f;
-            int n2 = ((int)b & 0xf0) >> 4;
+            int low = (int)b & 0x0f;
+            int high = ((int)b & 0xf0) >> 4;
 
             
-            string hex = new string(new char[] { "0123456789ABCDEF"[n2],
-                                                 "0123456789ABCDEF"[n1]});
+            string hex = new string(new char[] { "0123456789ABCDEF"[high],
+                                                 "0123456789ABCDEF"[low]});
             return hex;
         }
     }

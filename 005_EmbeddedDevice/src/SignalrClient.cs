@@ -808,10 +808,10 @@ public class SignalrClient
 
         public static string ByteToHex(byte b)
         {
-            int r = b & 0xF;
+            int low = b & 0xF;
             // The high nibble is written first, for example 0x3A gives "3A".
-            int l = (b & 0xF0) >> 4;
-            char[] hex = new char[] { ("0123456789ABCDEF")[l], ("0123456789ABCDEF")[r] };
+            int high = (b & 0xF0) >> 4;
+            char[] hex = new char[] { ("0123456789ABCDEF")[high], ("0123456789ABCDEF")[low] };
 
             return new string(hex);
         }

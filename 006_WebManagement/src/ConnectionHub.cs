@@ -21,9 +21,9 @@ namespace WebManagement
         {
         }
 
-        public ConnectionHub(SignalRConnection stockTicker)
+        public ConnectionHub(SignalRConnection connection)
         {
-            _connection = stockTicker;
+            _connection = connection;
         }
 
         public override System.Threading.Tasks.Task OnDisconnected(bool stopCalled)

@@ -133,30 +133,30 @@ namespace WebManagement
             }
 
 
-            long DialogID = 0;
+            long count = 0;
             try
             {
                 // An id of 0 marks a new slot; any other id updates the existing row.
                 if (programRow.id == 0)    
                 {   
                     //insert
-                    DialogID = da.DeviceProgramDataTableAdapter.Insert(programRow.start, programRow.end, programRow.modeid, programRow.programid);
+                    count = da.DeviceProgramDataTableAdapter.Insert(programRow.start, programRow.end, programRow.modeid, programRow.programid);
                 }
                 else                       
                 {
                     //update
                     var id = Convert.ToInt32(programRow.id);
-                    DialogID = da.DeviceProgramDataTableAdapter.Update(programRow.start, programRow.end, programRow.modeid, programRow.programid, programRow.id);
+                    count = da.DeviceProgramDataTableAdapter.Update(programRow.start, programRow.end, programRow.modeid, programRow.programid, programRow.id);
                 }
             }
             catch
             {
                 // Database errors are turned into a false result instead of being passed to the
                 // caller.
-                DialogID = 0;
+                count = 0;
             }
 
-            return (DialogID > 0);
+            return (count > 0);
 
         }
         public bool DeviceProgramDataDelete(long ID)
@@ -182,11 +182,11 @@ namespace WebManagement
             var data = new DeviceRepository().DeviceModesTable;
             foreach (var item in data)
             {
-                var tmp = new Mode();
-                tmp.Id = item.ID;
-                if (!item.IsNameNull()) tmp.Name = item.Name;
-                if (!item.IsValueNull()) tmp.Value = Convert.ToDouble(item.Value);
-                dataresult.Add(tmp);
+                var mode = new Mode();
+                mode.Id = item.ID;
+                if (!item.IsNameNull()) mode.Name = item.Name;
+                if (!item.IsValueNull()) mode.Value = Convert.ToDouble(item.Value);
+                dataresult.Add(mode);
             }
             return dataresult.ToArray();
         }

@@ -63,12 +63,12 @@ namespace WebManagement
                         
         }
 
-        internal void deviceProgramChange(long deviceId,long modeId)
+        internal void deviceProgramChange(long deviceId,long programId)
         {
             // If no controller connection ID has been recorded, the change is not sent anywhere.
             if (!string.IsNullOrEmpty(ControllerConectionID))
             {
-                Clients.Client(ControllerConectionID).deviceProgramChange(deviceId, modeId);
+                Clients.Client(ControllerConectionID).deviceProgramChange(deviceId, programId);
             }
 
 

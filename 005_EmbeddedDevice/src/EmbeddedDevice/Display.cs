@@ -159,9 +159,9 @@ namespace EmbeddedDevice
         /// </summary>
         internal static void ProgramSettingsShow(MessageTypes.IPSmartBoard.DeviceConfig device)
         {
-            ProgramSettings p = new ProgramSettings(device);
+            ProgramSettings settings = new ProgramSettings(device);
             GHI.Glide.Tween.NumSteps = new GHI.Glide.Steps() { SlideWindow = 50 };
-            GHI.Glide.Tween.SlideWindow(GHI.Glide.Glide.MainWindow, p.window, GHI.Glide.Direction.Right);
+            GHI.Glide.Tween.SlideWindow(GHI.Glide.Glide.MainWindow, settings.window, GHI.Glide.Direction.Right);
         }
         #endregion
 
@@ -324,38 +324,38 @@ namespace EmbeddedDevice
                 Text("lblNazev", device.Name);
                 window.GetChildByName("btnBack").TapEvent += new OnTap(btnBack_OnClick);
 
-                var cmbText = (GHI.Glide.UI.Dropdown)window.GetChildByName("cmbProgram");
-                cmbText.TapEvent += new OnTap(cmbProgram_Open);
-                cmbText.Options.Clear();
+                var cmbProgram = (GHI.Glide.UI.Dropdown)window.GetChildByName("cmbProgram");
+                cmbProgram.TapEvent += new OnTap(cmbProgram_Open);
+                cmbProgram.Options.Clear();
 
                 // This uses CurrentDeviceID rather than device.DeviceID, so the two must refer to
                 // the same device.
                 MessageTypes.IPSmartBoard.ModeProgram.Program[] programs = Connection.DeviceProgramsGet(CurrentDeviceID);
                 foreach (var program in programs)
                 {
-                    var item = StringRemoveDiacritics(program.Name);
-                    Object[] val = { item, program.Id.ToString() };
+                    var removedDiacritics = StringRemoveDiacritics(program.Name);
+                    Object[] item = { removedDiacritics, program.Id.ToString() };
 
                     // Hashtable.Add throws on a duplicate id, so two programs with the same id
                     // abort the constructor.
                     programShadowCopy.Add(program.Id.ToString(), program.Name);
-                    cmbText.Options.Add(val);
+                    cmbProgram.Options.Add(item);
                     // Shows the active program's name with diacritics, unlike the list entries.
                     if (program.Id == device.ProgramId) Text("cmbText", program.Name);
                 }
 
                 // The popup list shares the Options array that the dropdown holds.
-                list = new GHI.Glide.UI.List(cmbText.Options, 150);
+                list = new GHI.Glide.UI.List(cmbProgram.Options, 150);
                 list.CloseEvent += new GHI.Glide.OnClose(cmbProgram_OnClose);
                 list.TapOptionEvent += new GHI.Glide.OnTapOption(cmbProgram_SelectionChanged);
 
 
-                GHI.Glide.UI.Slider s = (GHI.Glide.UI.Slider)window.GetChildByName("sliderManualOverload");
+                GHI.Glide.UI.Slider slider = (GHI.Glide.UI.Slider)window.GetChildByName("sliderManualOverload");
                 // The slider runs from 0 upward while the offset is centred on zero. For example,
                 // an offset of -2 puts the slider at 2.
-                s.Value = device.ManualOverLoad + 4;
+                slider.Value = device.ManualOverLoad + 4;
                 sliderSetValueText(device.ManualOverLoad);
-                s.ValueChangedEvent += new GHI.Glide.OnValueChanged(slider_ValueChangedEvent);
+                slider.ValueChangedEvent += new GHI.Glide.OnValueChanged(slider_ValueChangedEvent);
 
                 Bitmap bmp = new Bitmap(EmbeddedDevice.Resources.GetBytes(EmbeddedDevice.Resources.BinaryResources.line_blue), Bitmap.BitmapImageType.Jpeg);
                 ((GHI.Glide.UI.Image)window.GetChildByName("lineTop")).Bitmap = bmp;

@@ -13,16 +13,16 @@ namespace EmbeddedDevice
             if (s == null)
                 return null;
 
-            string array = String.Empty;
+            string encoded = String.Empty;
             for (int i = 0; i < s.Length; ++i)
             {
                 if (ShouldEncodeChar(s[i]))
-                    foreach (byte b in System.Text.Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString())) array += ('%') + ByteToHex(b);
+                    foreach (byte b in System.Text.Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString())) encoded += ('%') + ByteToHex(b);
                 else
-                    array += s[i];
+                    encoded += s[i];
             }
 
-            return array;
+            return encoded;
         }
 
         private static bool ShouldEncodeChar(char c)
@@ -56,11 +56,11 @@ namespace EmbeddedDevice
         /// </summary>
         public static string ByteToHex(byte b)
         {
-            int i = (int)(b & 0xF);
+            int low = (int)(b & 0xF);
             // int h 0 to 15 -> hex h
-            int j = (int)((b & 0xF0) >> 4);
+            int high = (int)((b & 0xF0) >> 4);
 
-            string chars = new string(new char[2] { "0123456789ABCDEF"[j], "0123456789ABCDEF"[i] });
+            string chars = new string(new char[2] { "0123456789ABCDEF"[high], "0123456789ABCDEF"[low] });
             return chars;
         }
 

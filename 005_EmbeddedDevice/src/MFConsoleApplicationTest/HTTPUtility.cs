@@ -9,18 +9,18 @@ namespace MFConsoleApplicationTest
                 return null;
             }
 
-            string r = string.Empty;
+            string encoded = string.Empty;
 
             for (int i = 0; i < s.Length; i++)
             {
                 // Each UTF-8 byte of the char is encoded. Example: '/' (0x2F) becomes "%2F", 'é'
                 // becomes "%C3%A9".
                 if (ShouldEncodeChar(s[i]))
-                    foreach (byte b in System.Text.Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString())) r += '%' + ByteToHex(b);
+                    foreach (byte b in System.Text.Encoding.UTF8.GetBytes(char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? s.Substring(i++, 2) : s[i].ToString())) encoded += '%' + ByteToHex(b);
                 else
-                    r += s[i];
+                    encoded += s[i];
             }
-            return r;
+            return encoded;
         }
 
         /// <summary>
@@ -56,9 +56,9 @@ namespace MFConsoleApplicationTest
         /// </summary>
         public static string ByteToHex(byte b)
         {
-            int offset = (b & 0x0F);
-            int offset2 = (b & 0xF0) >> 4;
-            return new string(new char[] { "0123456789ABCDEF"[offset2], "0123456789ABCDEF"[offset] });
+            int low = (b & 0x0F);
+            int high = (b & 0xF0) >> 4;
+            return new string(new char[] { "0123456789ABCDEF"[high], "0123456789ABCDEF"[low] });
         }
     }
 }

@@ -246,17 +246,17 @@ namespace MessageTypes
 
             public ModeTable(Hashtable[] modes)
             {
-                foreach (Hashtable program in modes)
+                foreach (Hashtable mode in modes)
                 {
-                    table.Add(new IPSmartBoard.Mode(program));
+                    table.Add(new IPSmartBoard.Mode(mode));
                 }
             }
 
             public ModeTable(ArrayList modes)
             {
-                foreach (Hashtable program in modes)
+                foreach (Hashtable mode in modes)
                 {
-                    table.Add(new IPSmartBoard.Mode(program));
+                    table.Add(new IPSmartBoard.Mode(mode));
                 }
             }
 
@@ -458,7 +458,7 @@ namespace MessageTypes
 
                 if (program != null && program.Data != null)  // Find the actual Mode program from "The table Programs"
                 {
-                    IPSmartBoard.ModeProgram.ProgramItemInfo act = null, rslt = null, prtc = null;
+                    IPSmartBoard.ModeProgram.ProgramItemInfo itemAllDayActual = null, itemActual = null, itemNext = null;
 
                     for (int i = 0; i < program.Data.Length; i++)  // This can be done in SQL as well
                     {
@@ -469,17 +469,17 @@ namespace MessageTypes
                         if (item.start <= ActualMinutes && ActualMinutes < item.end)
                         {
                             itemActualPos = i;
-                            // An all-day item is stored in both act and rslt. A shorter matching
-                            // item later in Data replaces only rslt. The current mode therefore
-                            // prefers the specific period, while act keeps the all-day mode to
-                            // fall back to.
+                            // An all-day item is stored in both itemAllDayActual and itemActual. A
+                            // shorter matching item later in Data replaces only itemActual. The
+                            // current mode therefore prefers the specific period, while
+                            // itemAllDayActual keeps the all-day mode to fall back to.
                             if (item.allDay)
                             {  // Note This is only a trick to display correct always the most actual mode (temperature) The trick is in the way that allDay  mode item updates both memory storages
-                                act = item;
-                                rslt = item;
+                                itemAllDayActual = item;
+                                itemActual = item;
                             }
                             else
-                                rslt = item;
+                                itemActual = item;
                         }
                     }
 
@@ -493,22 +493,22 @@ namespace MessageTypes
                             // order, wrapping to index 0. This relies on Data being sorted by
                             // start.
                             if (itemActualPos >= program.Data.Length - 1) itemActualPos = 0; else itemActualPos++;      // Note this is basic circlulation
-                            prtc = program.Data[itemActualPos];
+                            itemNext = program.Data[itemActualPos];
 
                             // The candidate is accepted only if it starts exactly one second after
                             // the current item ends. At the end of the week, an end of 7 December
                             // 23:59:59 plus one second gives day 8, and then the candidate must
-                            // start at the reference Monday 00:00. Otherwise the all-day item act
-                            // is used, which may be null.
-                            if (rslt.end.AddSeconds(1) != prtc.start && !(rslt.end.AddSeconds(1).Day == 8 && BaseDate == prtc.start)) prtc = act;
+                            // start at the reference Monday 00:00. Otherwise the all-day item
+                            // itemAllDayActual is used, which may be null.
+                            if (itemActual.end.AddSeconds(1) != itemNext.start && !(itemActual.end.AddSeconds(1).Day == 8 && BaseDate == itemNext.start)) itemNext = itemAllDayActual;
 
                         }
-                        // With one item or fewer, prtc stays null, so GetActual reports that
+                        // With one item or fewer, itemNext stays null, so GetActual reports that
                         // heating switches off.
-                        return prtc;
+                        return itemNext;
                     }
                     else
-                        return rslt;
+                        return itemActual;
 
                 }
                 return result;
@@ -525,15 +525,15 @@ namespace MessageTypes
 
                 foreach (Hashtable p in program)
                 {
-                    IPSmartBoard.ModeProgram.Program program2 = new IPSmartBoard.ModeProgram.Program(p);
-                    ArrayList l = new ArrayList();
+                    IPSmartBoard.ModeProgram.Program newProgram = new IPSmartBoard.ModeProgram.Program(p);
+                    ArrayList items = new ArrayList();
 
-                    foreach (Hashtable o in (ArrayList)p["Data"])
+                    foreach (Hashtable item in (ArrayList)p["Data"])
                     {
-                        l.Add(new IPSmartBoard.ModeProgram.ProgramItemInfo(o));
+                        items.Add(new IPSmartBoard.ModeProgram.ProgramItemInfo(item));
                     }
-                    program2.Data = (IPSmartBoard.ModeProgram.ProgramItemInfo[])l.ToArray(typeof(IPSmartBoard.ModeProgram.ProgramItemInfo));
-                    this.table.Add(program2);
+                    newProgram.Data = (IPSmartBoard.ModeProgram.ProgramItemInfo[])items.ToArray(typeof(IPSmartBoard.ModeProgram.ProgramItemInfo));
+                    this.table.Add(newProgram);
                 }
             }
             public DeviceProgramTable()
@@ -564,9 +564,9 @@ namespace MessageTypes
                 this.table = new ArrayList(); 
                 lock (this.table.SyncRoot)
                 {
-                    foreach (Hashtable table in devices)
+                    foreach (Hashtable device in devices)
                     {
-                        this.table.Add(new IPSmartBoard.DeviceConfig(table));
+                        this.table.Add(new IPSmartBoard.DeviceConfig(device));
                     }
                 }
             }

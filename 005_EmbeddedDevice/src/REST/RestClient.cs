@@ -45,7 +45,7 @@ namespace REST
                 _url = _url + @"?" + param;
 
             // Prepare empty response
-            String HttpResponse = @"";
+            String data = @"";
             HttpResponse thisHttpResponse = new HttpResponse(HttpStatusCode.OK, @"");
 
             // Request instance
@@ -94,18 +94,18 @@ namespace REST
                         {
                             //chunked transfer is not supported
                             StreamReader sr = new StreamReader(rs);
-                            StringBuilder rss = new StringBuilder();
+                            StringBuilder output = new StringBuilder();
 
                             char[] buf = new char[1024];
                             int c = sr.Read(buf, 0, buf.Length);
                             while (c > 0)
                             {
                                 string rst = new string(buf, 0, c);
-                                rss.Append(rst);
+                                output.Append(rst);
                                 c = sr.Read(buf, 0, buf.Length);
                             }
 
-                            HttpResponse = rss.ToString();
+                            data = output.ToString();
                             sr.Close();
                             rs.Close();
                         }
@@ -117,7 +117,7 @@ namespace REST
                 }
                 // Every completed request is reported as OK, whatever HTTP status the server sent.
                 // Surrounding whitespace is trimmed from the body.
-                thisHttpResponse = new HttpResponse(HttpStatusCode.OK, HttpResponse.Trim());
+                thisHttpResponse = new HttpResponse(HttpStatusCode.OK, data.Trim());
             }
             catch (Exception e)
             {
@@ -218,11 +218,10 @@ namespace REST
 
             public static string ByteToHex(byte b)
             {
-                // The high nibble is written first, despite the variable names. For example, 0x2F
-                // gives "2F".
-                var left = b & 0x0F;
-                var right = (b & 0xF0) >> 4;
-                var result = new string(new[] { "0123456789ABCDEF"[right], "0123456789ABCDEF"[left] });
+                // The high nibble is written first. For example, 0x2F gives "2F".
+                var low = b & 0x0F;
+                var high = (b & 0xF0) >> 4;
+                var result = new string(new[] { "0123456789ABCDEF"[high], "0123456789ABCDEF"[low] });
                 return result;
             }
         }
