@@ -286,7 +286,7 @@ namespace EmbeddedDevice
                 var slider = (Slider)window.GetChildByName("sliderManualOverload");
                 // The slider works in 0..8 and the offset in -4..+4, so it is shifted by 4. For
                 // example, an offset of -2 is stored as position 2.
-                slider.Value = (int)(device.ManualOverLoad + 4); //value (0-8)
+                slider.Value = device.ManualOverLoad + 4; //value (0-8)
                 sliderSetValueText(device.ManualOverLoad); //value (-4 - +4)
                 slider.ValueChangedEvent += new OnValueChanged(slider_ValueChangedEvent);
 
@@ -442,8 +442,7 @@ namespace EmbeddedDevice
 
             public void UpdateTime()
             {
-                string currTime = System.DateTime.Now.ToString("T");
-                Text("lblCurrentTime", currTime);
+                Text("lblCurrentTime", System.DateTime.Now.ToString("T"));
             }
 
             public void UpdateData(ItemNotify data, string statusText, bool slideWindow = false)

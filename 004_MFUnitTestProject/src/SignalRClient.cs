@@ -55,8 +55,7 @@ class SignalrClient {
         string json = JsonUtil.Serialize(m);
         string result = CreateWebRequest(RequestSignalRMethod.send,json);
         // The reply is read as {"R":...,"I":...}. If R is not a bool, Result is false.
-        Messages.ResponseSimple resp = JsonUtil.DeserializeBasicResponse(result);
-        return resp;
+        return JsonUtil.DeserializeBasicResponse(result);
     }
 
     /// <summary>
@@ -69,8 +68,7 @@ class SignalrClient {
         Debug.Print(json);
         string result = CreateWebRequest(RequestSignalRMethod.send, json);
         // The reply is read as {"R":...,"I":...}, as for the string overload.
-        Messages.ResponseSimple resp = JsonUtil.DeserializeBasicResponse(result);
-        return resp;
+        return JsonUtil.DeserializeBasicResponse(result);
     }
 
     /// <summary>
@@ -81,10 +79,8 @@ class SignalrClient {
         try {
             // Any exception is turned into an empty string here, so the listening loop keeps
             // running.
-            string result = CreateWebRequest(RequestSignalRMethod.poll, null);
-            return result;
-        } catch (Exception ex) {
-            string m = ex.Message;
+            return CreateWebRequest(RequestSignalRMethod.poll, null);
+        } catch (Exception) {
             return "";
         }
     }
@@ -239,7 +235,6 @@ class SignalrClient {
         if (message != null) {
             // prepare for POST, insert message into data variable
             data = "data=" + UrlEncoder.UrlEncode(message);
-            UTF8Encoding encoding = new UTF8Encoding();
             // Create POST data and convert it to a byte array.
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data);
             // Set the ContentLength property of the WebRequest.
@@ -252,7 +247,7 @@ class SignalrClient {
                 os.Write(bytes, 0, bytes.Length);
             } finally {
                 if (os != null) {
-                    ((IDisposable)os).Dispose();
+                    os.Dispose();
                 }
             }
         }
@@ -284,7 +279,7 @@ class SignalrClient {
             // Success means the "S" value reads "1". A missing key or bad JSON gives false.
             Hashtable o = JsonUtil.DeserializeHashTable(result);
 
-            return o["S"].ToString() == "1" ? true : false;
+            return o["S"].ToString() == "1";
         } catch {
             return false;
         }
@@ -452,8 +447,7 @@ class SignalrClient {
         /// <returns></returns>
         public static Messages.ResponseSimple DeserializeBasicResponse(string json) {
             Hashtable responseItem = (Hashtable)JsonSerializer.DeserializeString(json);
-            Messages.ResponseSimple resp = new Messages.ResponseSimple(responseItem["R"],responseItem["I"]);
-            return resp;
+            return new Messages.ResponseSimple(responseItem["R"],responseItem["I"]);
         }
 
         /// <summary>
@@ -591,7 +585,7 @@ class SignalrClient {
         internal static Hashtable DeserializeHashTable(string json) {
             // Top-level JSON that is not an object makes this cast throw. The callers turn that
             // into false.
-            return (Hashtable)(object)JsonSerializer.DeserializeString(json);
+            return (Hashtable)JsonSerializer.DeserializeString(json);
         }
     }
 
@@ -690,13 +684,12 @@ class SignalrClient {
         /// </summary>
         public static string ByteToHex(byte b) {
             
-            int low = (int)b & 0x0f;
-            int high = ((int)b & 0xf0) >> 4;
+            int low = b & 0x0f;
+            int high = (b & 0xf0) >> 4;
 
             
-            string hex = new string(new char[] { "0123456789ABCDEF"[high],
-                                                 "0123456789ABCDEF"[low]});
-            return hex;
+            return new string(new char[] { "0123456789ABCDEF"[high],
+                                           "0123456789ABCDEF"[low]});
         }
     }
 

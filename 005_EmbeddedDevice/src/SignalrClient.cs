@@ -52,8 +52,7 @@ public class SignalrClient
         RemoteGenericMethod RemoteMessage = new RemoteGenericMethod(_conn.HubName, MethodName, Params);
         string serializedMessage = JsonUtil.Serialize(RemoteMessage);
         string result = CreateWebRequest(RequestSignalRMethod.send, serializedMessage);
-        Messages.ResponseSimple message = JsonUtil.DeserializeBasicResponse(result);
-        return message;
+        return JsonUtil.DeserializeBasicResponse(result);
     }
 
     public Messages.ResponseSimple CallGenericRemoteMethod(string MethodName, string[] Params)
@@ -63,8 +62,7 @@ public class SignalrClient
         RemoteGenericMethod RemoteMessage = new RemoteGenericMethod(_conn.HubName, MethodName, Params);
         string serializedMessage = JsonUtil.Serialize(RemoteMessage);
         string result = CreateWebRequest(RequestSignalRMethod.send, serializedMessage);
-        Messages.ResponseSimple message = JsonUtil.DeserializeBasicResponse(result);
-        return message;
+        return JsonUtil.DeserializeBasicResponse(result);
     }
 
     /// <summary>
@@ -86,8 +84,7 @@ public class SignalrClient
         Debug.Print("SEND-> " + serializedMessage);
         string result = CreateWebRequest(RequestSignalRMethod.send, serializedMessage);
         Debug.Print("RECEIVED-> " + result);
-        Messages.ResponseSimple message = JsonUtil.DeserializeBasicResponse(result);
-        return message;
+        return JsonUtil.DeserializeBasicResponse(result);
     }
 
     /// <summary>
@@ -107,13 +104,10 @@ public class SignalrClient
             
             // A poll gets an 8 s HTTP timeout instead of the default 25 s. When it expires,
             // CreateWebRequest returns "" and the listener reconnects after a pause.
-            string result = CreateWebRequest(reconnect ? RequestSignalRMethod.reconnect : RequestSignalRMethod.poll, null, 8);
-
-            return result;
+            return CreateWebRequest(reconnect ? RequestSignalRMethod.reconnect : RequestSignalRMethod.poll, null, 8);
         }
-        catch (Exception err)
+        catch (Exception)
         {
-            string message = err.Message;
             // An empty string is what the listener takes as a lost connection.
             return "";
         }
@@ -133,8 +127,8 @@ public class SignalrClient
             {
                 // The connect and start results are ignored. The listener starts whenever
                 // negotiate succeeds.
-                bool connectResult = Connect();
-                bool startResult = Start();
+                Connect();
+                Start();
             
                 //zasunu na pureThread, aby se mi nepropisoval do ThreadPoolu (AutoResetThread)
                 Thread IncomingMessageListenerThread = new Thread(ClientStartListening);
@@ -317,7 +311,6 @@ public class SignalrClient
                     //kodovani text
                     message = "data=" + UrlEncoder.UrlEncode(message);
 
-                    var encoding = new System.Text.UTF8Encoding();
                     byte[] send_buffer = System.Text.Encoding.UTF8.GetBytes(message);
                     // ContentLength is the UTF-8 byte count, which can be larger than the number
                     // of characters.
@@ -348,8 +341,7 @@ public class SignalrClient
                         int bytes = sr.Read(buffer, 0, buffer.Length);
                         while (bytes > 0)
                         {
-                            string strReceived = new string(buffer, 0, bytes);
-                            sb.Append(strReceived);
+                            sb.Append(new string(buffer, 0, bytes));
                             bytes = sr.Read(buffer, 0, buffer.Length);
                         }
 
@@ -557,9 +549,7 @@ public class SignalrClient
             // Throws on an empty or non-object response, and CallGenericRemoteMethod passes that
             // on to its caller.
             Hashtable response = (Hashtable)JsonSerializer.DeserializeString(json);
-            Messages.ResponseSimple m = new Messages.ResponseSimple(response["R"], response["I"]);
-
-            return m;
+            return new Messages.ResponseSimple(response["R"], response["I"]);
         }
         public static Messages.IncomingMessage DeserializeGenericMessage(string json)
         {
@@ -638,7 +628,6 @@ public class SignalrClient
             string output = "";
 
             Type objType = obj.GetType();
-            string objTypeName = objType.Name;
 
             // Only ArrayList is serialized as an array. Every other type becomes an object built
             // from its public fields.
@@ -761,8 +750,7 @@ public class SignalrClient
 
         internal static Hashtable DeserializeHashTable(string json)
         {
-            Hashtable response = (Hashtable)JsonSerializer.DeserializeString(json);
-            return response;
+            return (Hashtable)JsonSerializer.DeserializeString(json);
         }
     }
     /// <summary>

@@ -53,8 +53,7 @@ namespace WebManagement
 
         public override System.Threading.Tasks.Task OnConnected()
         {
-            string id = Context.ConnectionId;
-            ClientUpdateInfoOnLoad(id);
+            ClientUpdateInfoOnLoad(Context.ConnectionId);
 
             return base.OnConnected();
         }

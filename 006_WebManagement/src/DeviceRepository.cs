@@ -68,7 +68,6 @@ namespace WebManagement
         public Program[] DeviceProgram(bool loadConfigData)
         {
             var data = da.DeviceProgramTableAdapter.GetData();
-            List<string> slist = new List<string>();
             List<Program> dataresult = new List<Program>();
 
             foreach (var item in data)
@@ -208,7 +207,7 @@ namespace WebManagement
         public DeviceConfig Device(long ID)
         {
             var row = DeviceRow(ID);
-            var newItem = new DeviceConfig{ 
+            return new DeviceConfig{ 
                 DeviceID = row.ID,
                 IP = row.IP,
                 ProgramId = row.ProgramId,
@@ -219,7 +218,6 @@ namespace WebManagement
                 TermType = row.TermType,
                 Timestamp = row.Timestamp
                 };
-            return newItem;
         }
         /// <summary>
         /// The timestamp is always set to the current time before the row is written.

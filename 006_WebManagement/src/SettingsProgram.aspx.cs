@@ -39,10 +39,9 @@ namespace WebManagement
         {
             try
             {
-                string userControl;
                 // Phones, or any request that carries a "mobile" parameter, get the day calendar;
                 // everyone else gets the week calendar.
-                userControl = this.Request.Browser.IsMobileDevice || this.Request["mobile"] != null ? "DeviceSettingsProgramCalendarDay.ascx" : "DeviceSettingsProgramCalendarWeek.ascx";
+                string userControl = this.Request.Browser.IsMobileDevice || this.Request["mobile"] != null ? "DeviceSettingsProgramCalendarDay.ascx" : "DeviceSettingsProgramCalendarWeek.ascx";
 
                 System.Web.UI.Control ctrl = Page.LoadControl(userControl);
                 controlPanelCalendar.Controls.Add(ctrl);

@@ -95,7 +95,7 @@ namespace MessageTypes
                                         case "output":
                                             // Any text other than exactly "Turned ON" counts as
                                             // off.
-                                            Relay = (val == "Turned ON" ? true : false);
+                                            Relay = val == "Turned ON";
                                             break;
                                     }
                                 }
@@ -555,7 +555,7 @@ namespace MessageTypes
 
                     // An unknown Id, or the last device, wraps to the first entry, so the devices
                     // are cycled through. An empty table throws.
-                    int next = (i == table.Count) ? 0 : ++i;
+                    if (i < table.Count) i++;
                     return (DeviceConfig)this.table[(i == table.Count) ? 0 : i];
                 }
             }
@@ -625,10 +625,9 @@ namespace MessageTypes
             if (fullPathFileName != "") this.fullPathFileName = fullPathFileName;
             try
             {
-                byte[] buffer = null;
                 MemoryStream memStream = new MemoryStream();
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(memStream, table);
-                buffer = memStream.ToArray();
+                byte[] buffer = memStream.ToArray();
                 File.WriteAllBytes(this.fullPathFileName, buffer);
            }
             catch (Exception) {}
@@ -672,7 +671,6 @@ namespace MessageTypes
             System.Reflection.FieldInfo[] fields = this.GetType().GetFields();
             foreach (System.Reflection.FieldInfo field in fields)
             {
-                string tmp = field.Name + "(" + field.FieldType.Name + ")";
                 DateTime tmpDateTime = new DateTime(0);
                 try
                 {
@@ -682,11 +680,10 @@ namespace MessageTypes
                         {
                             case "DateTime":
                                 string tmpString = (string)table[field.Name];
-                                string[] tmpSplit = null;
                                 // Expects ISO text such as "2014-12-01T06:30:00"; that splits into
                                 // 6 parts, so milliseconds become 0. A fraction such as ".1234567"
                                 // gives its first three digits as milliseconds.
-                                tmpSplit = tmpString.Split('-', 'T', ':', '.');
+                                string[] tmpSplit = tmpString.Split('-', 'T', ':', '.');
                                 string s7 = (tmpSplit.Length > 6) ? (tmpSplit[6] + "00").Substring(0, 3) : "0";
                                 tmpDateTime = new DateTime(int.Parse(tmpSplit[0]), int.Parse(tmpSplit[1]), int.Parse(tmpSplit[2]), int.Parse(tmpSplit[3]), int.Parse(tmpSplit[4]), int.Parse(tmpSplit[5]), int.Parse(s7));
                                 field.SetValue(this, tmpDateTime);

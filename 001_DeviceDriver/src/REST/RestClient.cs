@@ -105,9 +105,7 @@ namespace REST
             public static string ByteToHex(byte b)
             {
                 // Upper-case hex, so byte 0x2F gives "2F".
-                string hex = new string(new char[] { "0123456789ABCDEF"[(b & 0xF0) >> 4], "0123456789ABCDEF"[b & 0x0F] });
-
-                return hex;
+                return new string(new char[] { "0123456789ABCDEF"[(b & 0xF0) >> 4], "0123456789ABCDEF"[b & 0x0F] });
             }
         }
 
@@ -167,7 +165,6 @@ namespace REST
             {
                 if (httpMethod == RequestMethod.POST && param != null)
                 {
-                    UTF8Encoding encoding = new UTF8Encoding();
                     byte[] byteArray = Encoding.UTF8.GetBytes(param);
                                                               
                     request.ContentLength = byteArray.Length;
@@ -193,8 +190,7 @@ namespace REST
 
                             while (read > 0)
                             {
-                                var str = new string(buffer, 0, read);
-                                output.Append(str);
+                                output.Append(new string(buffer, 0, read));
                                 read = reader.Read(buffer, 0, buffer.Length);
                             }
                             data = output.ToString();

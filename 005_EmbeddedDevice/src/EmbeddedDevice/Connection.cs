@@ -241,7 +241,7 @@ namespace EmbeddedDevice
         //Client calls registration function on the server
         private static void controllerConnected()
         {
-            ResponseSimple rs = client.CallGenericRemoteMethod("controllerConnected");
+            client.CallGenericRemoteMethod("controllerConnected");
         }
 
         #region IncomingMessajes
@@ -284,7 +284,6 @@ namespace EmbeddedDevice
                         Int64 DeviceId = (Int64)ParData[0];
                         Int64 ProgramId = (Int64)ParData[1];
                         tblDevices.Get(DeviceId).ProgramId = ProgramId;
-                        DeviceConfig dc = tblDevices.Get(DeviceId);
                         DeviceProgramUpdate();
                         DeviceUpdateData(false);
                         break;
@@ -319,7 +318,6 @@ namespace EmbeddedDevice
         /// </summary>
         private static void DeviceProgramUpdate()
         {
-            ArrayList Sent = new ArrayList();
             foreach (DeviceConfig exchanger in tblDevices.GetList())
             {
                 try

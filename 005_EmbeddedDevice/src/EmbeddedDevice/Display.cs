@@ -187,7 +187,7 @@ namespace EmbeddedDevice
 
                     // The type is matched by its short class name, so a subclass of one of these
                     // controls falls through to the default case.
-                    switch ((string)ctrl.GetType().Name)
+                    switch (ctrl.GetType().Name)
                     {
                         case "TextBlock":
                             ((GHI.Glide.UI.TextBlock)ctrl).Font = fntTable.Get(fontName);
@@ -225,7 +225,7 @@ namespace EmbeddedDevice
                 {
                     var ctrl = window.GetChildByName(ctrlName);
 
-                    switch ((string)ctrl.GetType().Name)
+                    switch (ctrl.GetType().Name)
                     {
                         case "TextBlock":
                             ((GHI.Glide.UI.TextBlock)ctrl).Text = text;
@@ -255,7 +255,7 @@ namespace EmbeddedDevice
                 {
                     var ctrl = window.GetChildByName(ctrlName);
 
-                    switch ((string)ctrl.GetType().Name)
+                    switch (ctrl.GetType().Name)
                     {
                         case "TextBlock":
                             ((GHI.Glide.UI.TextBlock)ctrl).FontColor = color;
@@ -536,8 +536,7 @@ namespace EmbeddedDevice
 
             public void UpdateTime()
             {
-                var dt = System.DateTime.Now.ToString("T");
-                Text("lblCurrentTime", dt);
+                Text("lblCurrentTime", System.DateTime.Now.ToString("T"));
             }
 
             public void UpdateData(MessageTypes.IPSmartBoard.Data.ItemNotify data, string statusText, bool slideWindow = false)

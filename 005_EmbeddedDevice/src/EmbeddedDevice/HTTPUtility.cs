@@ -56,12 +56,11 @@ namespace EmbeddedDevice
         /// </summary>
         public static string ByteToHex(byte b)
         {
-            int low = (int)(b & 0xF);
+            int low = b & 0xF;
             // int h 0 to 15 -> hex h
-            int high = (int)((b & 0xF0) >> 4);
+            int high = (b & 0xF0) >> 4;
 
-            string chars = new string(new char[2] { "0123456789ABCDEF"[high], "0123456789ABCDEF"[low] });
-            return chars;
+            return new string(new char[2] { "0123456789ABCDEF"[high], "0123456789ABCDEF"[low] });
         }
 
 

@@ -33,7 +33,6 @@ namespace MFConsoleApplicationTest
 
         static void client_IncomingMessage(object sender, IncomingMessageEventArgs message)
         {
-            string text = message.Message.MessageName;
         }
 
     }

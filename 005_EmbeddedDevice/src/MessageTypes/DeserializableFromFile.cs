@@ -51,8 +51,7 @@ namespace MessageTypes
             if (fullPathFileName != @"") this.fullPathFileName = fullPathFileName;
             try
             {
-                byte[] byteArray = null;
-                byteArray = Microsoft.SPOT.Reflection.Serialize(this.table, typeof(ArrayList));
+                byte[] byteArray = Microsoft.SPOT.Reflection.Serialize(this.table, typeof(ArrayList));
                 File.WriteAllBytes(this.fullPathFileName, byteArray);
             }
             catch (Exception e)

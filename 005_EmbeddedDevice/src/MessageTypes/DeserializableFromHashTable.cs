@@ -30,9 +30,7 @@ namespace MessageTypes
 
             foreach (FieldInfo fi in fields)
             {
-                string tmp = fi.Name + "(" + fi.FieldType.Name + ")";
-
-                DateTime tmpdate = new DateTime((long)0);
+                DateTime tmpdate = new DateTime(0);
                 try
                 {
                     if (table[fi.Name] != null)
@@ -41,12 +39,11 @@ namespace MessageTypes
                         {
                             case @"DateTime":
                                 string dt = (string)table[fi.Name];
-                                string[] dtt = null;
                                 // DateTime values are expected as text such as
                                 // "2014-12-01T08:30:00". Splitting on - T : . gives year, month,
                                 // day, hour, minute and second in that order, then the fraction of
                                 // a second, whose first three digits are the milliseconds.
-                                dtt = dt.Split('-', 'T', ':', '.');
+                                string[] dtt = dt.Split('-', 'T', ':', '.');
                                 string dtms = (dtt.Length > 6) ? (dtt[6] + "00").Substring(0, 3) : "0";
                                 tmpdate = new DateTime(
                                     Int32.Parse(dtt[0]),    // Year

@@ -616,7 +616,7 @@ namespace MessageTypes
 
             public IPSmartBoard.DeviceConfig GetNext(long Id)
             {
-                int x, xactual;
+                int x;
 
                 lock (this.table.SyncRoot)
                 {
@@ -627,9 +627,9 @@ namespace MessageTypes
                             break;
                         }
                     }
-                    xactual = ((x == this.table.Count) ? 0 : x++);
+                    if (x < this.table.Count) x++;
 
-                    return (IPSmartBoard.DeviceConfig)(this.table[((x == this.table.Count) ? 0 : x++)]);
+                    return (IPSmartBoard.DeviceConfig)(this.table[((x == this.table.Count) ? 0 : x)]);
                 }
             }
 

@@ -71,7 +71,6 @@ namespace REST
                 // contains non-ASCII characters.
                 if (httpMethod == RequestMethod.POST && param != null)
                 {
-                    UTF8Encoding encoding = new UTF8Encoding();
                     byte[] postDataBytes = Encoding.UTF8.GetBytes(param);
 
                     // Set the content length property
@@ -100,8 +99,7 @@ namespace REST
                             int c = sr.Read(buf, 0, buf.Length);
                             while (c > 0)
                             {
-                                string rst = new string(buf, 0, c);
-                                output.Append(rst);
+                                output.Append(new string(buf, 0, c));
                                 c = sr.Read(buf, 0, buf.Length);
                             }
 
@@ -221,8 +219,7 @@ namespace REST
                 // The high nibble is written first. For example, 0x2F gives "2F".
                 var low = b & 0x0F;
                 var high = (b & 0xF0) >> 4;
-                var result = new string(new[] { "0123456789ABCDEF"[high], "0123456789ABCDEF"[low] });
-                return result;
+                return new string(new[] { "0123456789ABCDEF"[high], "0123456789ABCDEF"[low] });
             }
         }
 
