@@ -684,8 +684,8 @@ namespace MessageTypes
                                 // 6 parts, so milliseconds become 0. A fraction such as ".1234567"
                                 // gives its first three digits as milliseconds.
                                 string[] tmpSplit = tmpString.Split('-', 'T', ':', '.');
-                                string s7 = (tmpSplit.Length > 6) ? (tmpSplit[6] + "00").Substring(0, 3) : "0";
-                                tmpDateTime = new DateTime(int.Parse(tmpSplit[0]), int.Parse(tmpSplit[1]), int.Parse(tmpSplit[2]), int.Parse(tmpSplit[3]), int.Parse(tmpSplit[4]), int.Parse(tmpSplit[5]), int.Parse(s7));
+                                string milliseconds = (tmpSplit.Length > 6) ? (tmpSplit[6] + "00").Substring(0, 3) : "0";
+                                tmpDateTime = new DateTime(int.Parse(tmpSplit[0]), int.Parse(tmpSplit[1]), int.Parse(tmpSplit[2]), int.Parse(tmpSplit[3]), int.Parse(tmpSplit[4]), int.Parse(tmpSplit[5]), int.Parse(milliseconds));
                                 field.SetValue(this, tmpDateTime);
                                 break;
                             // Arrays and lists are skipped and must be filled by the caller.
